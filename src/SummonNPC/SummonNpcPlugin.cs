@@ -146,7 +146,7 @@ namespace SummonNPC
         private void OnDestroy()
         {
             // Harmony may be null if Awake stopped before creating it.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
         }
 
         /// <summary>
