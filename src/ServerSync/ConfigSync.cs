@@ -83,12 +83,17 @@ internal sealed class ConfigSync
         if (isServer)
         {
             InitialSyncDone = true;
-            ZRoutedRpc.instance.Register(VersionCheckRpc, (sender, package) => _clientVersions[sender] = package.ReadString());
+            ZRoutedRpc.instance.Register(VersionCheckRpc, ReceiveClientVersion);
         }
         else
         {
             ZRoutedRpc.instance.Register(ConfigRpc, ReceiveServerValues);
         }
+    }
+
+    internal void ReceiveClientVersion(long sender, ZPackage package)
+    {
+        _clientVersions[sender] = package.ReadString();
     }
 
     internal void SendVersion(long server)
@@ -127,6 +132,11 @@ internal sealed class ConfigSync
 
     internal void SendValues(long client)
     {
+        ZRoutedRpc.instance.InvokeRoutedRPC(client, ConfigRpc, CreateValuesPackage());
+    }
+
+    internal ZPackage CreateValuesPackage()
+    {
         ZPackage package = new();
         package.Write(CurrentVersion ?? string.Empty);
         package.Write(_configEntries.Count + _customValues.Count);
@@ -142,10 +152,10 @@ internal sealed class ConfigSync
             package.Write(TypeDescriptor.GetConverter(customValue.Type).ConvertToInvariantString(customValue.BoxedValue) ?? string.Empty);
         }
 
-        ZRoutedRpc.instance.InvokeRoutedRPC(client, ConfigRpc, package);
+        return package;
     }
 
-    private void ReceiveServerValues(long sender, ZPackage package)
+    internal void ReceiveServerValues(long sender, ZPackage package)
     {
         string serverVersion = package.ReadString();
         if (IsBelow(serverVersion, MinimumRequiredVersion))
