@@ -27,8 +27,6 @@ public struct Vector3
 
     public static Vector3 right => new(1f, 0f, 0f);
 
-    public float magnitude => MathF.Sqrt(Dot(this, this));
-
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
 
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -38,8 +36,6 @@ public struct Vector3
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
 
     public static Vector3 operator *(float d, Vector3 a) => a * d;
-
-    public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
 
     /// <summary>
     /// Approximate, like Unity's.
@@ -52,8 +48,6 @@ public struct Vector3
 
     public static Vector3 Cross(Vector3 lhs, Vector3 rhs) =>
         new(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
-
-    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
     public override bool Equals(object other) => other is Vector3 vector && x.Equals(vector.x) && y.Equals(vector.y) && z.Equals(vector.z);
 
@@ -75,30 +69,6 @@ public struct Quaternion
     }
 
     public static Quaternion identity => new(0f, 0f, 0f, 1f);
-
-    /// <summary>
-    /// Degrees in [0, 360) for Unity's rotation order: Z, then X, then Y.
-    /// </summary>
-    public Vector3 eulerAngles
-    {
-        get
-        {
-            float sinX = 2f * (w * x - y * z);
-            float sinYCosX = 2f * (x * z + w * y);
-            float cosYCosX = 1f - 2f * (x * x + y * y);
-            float cosX = MathF.Sqrt(sinYCosX * sinYCosX + cosYCosX * cosYCosX);
-            float angleY = MathF.Atan2(sinYCosX, cosYCosX);
-            float angleZ = MathF.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
-            if (cosX < 1e-4f)
-            {
-                // Looking straight up or down: Y and Z turn about the same axis, so Z is folded into Y.
-                angleY = MathF.Atan2(MathF.Sign(sinX) * 2f * (x * y - w * z), 1f - 2f * (y * y + z * z));
-                angleZ = 0f;
-            }
-
-            return new Vector3(Degrees(MathF.Atan2(sinX, cosX)), Degrees(angleY), Degrees(angleZ));
-        }
-    }
 
     public static Quaternion Euler(float x, float y, float z) =>
         AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
@@ -122,20 +92,11 @@ public struct Quaternion
         return point + rotation.w * twice + Vector3.Cross(axis, twice);
     }
 
-    public override string ToString() =>
-        string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
-
     private static Quaternion AngleAxis(float degrees, Vector3 axis)
     {
         float half = degrees * MathF.PI / 360f;
         Vector3 part = axis * MathF.Sin(half);
         return new Quaternion(part.x, part.y, part.z, MathF.Cos(half));
-    }
-
-    private static float Degrees(float radians)
-    {
-        float degrees = radians * 180f / MathF.PI % 360f;
-        return degrees < 0f ? degrees + 360f : degrees;
     }
 }
 
@@ -151,28 +112,12 @@ public struct Matrix4x4
         _matrix = matrix;
     }
 
-    public static Matrix4x4 identity => new(Numerics.Matrix4x4.Identity);
-
     public Matrix4x4 inverse => new(Numerics.Matrix4x4.Invert(_matrix, out Numerics.Matrix4x4 result) ? result : default);
 
     public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => new(Numerics.Matrix4x4.CreateScale(To(s)) *
         Numerics.Matrix4x4.CreateFromQuaternion(new Numerics.Quaternion(q.x, q.y, q.z, q.w)) * Numerics.Matrix4x4.CreateTranslation(To(pos)));
 
-    public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs) => new(rhs._matrix * lhs._matrix);
-
-    public Vector3 MultiplyPoint(Vector3 point)
-    {
-        Numerics.Vector4 result = Numerics.Vector4.Transform(new Numerics.Vector4(To(point), 1f), _matrix);
-        return From(new Numerics.Vector3(result.X, result.Y, result.Z) / result.W);
-    }
-
-    public Vector3 MultiplyPoint3x4(Vector3 point) => From(Numerics.Vector3.Transform(To(point), _matrix));
-
-    public Vector3 MultiplyVector(Vector3 vector) => From(Numerics.Vector3.TransformNormal(To(vector), _matrix));
-
     private static Numerics.Vector3 To(Vector3 vector) => new(vector.x, vector.y, vector.z);
-
-    private static Vector3 From(Numerics.Vector3 vector) => new(vector.X, vector.Y, vector.Z);
 }
 
 public struct Color
@@ -190,9 +135,6 @@ public struct Color
         this.b = b;
         this.a = a;
     }
-
-    public override string ToString() =>
-        string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
 public static class ColorUtility

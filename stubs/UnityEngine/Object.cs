@@ -14,8 +14,6 @@ public class Object
 
     internal bool IsDestroyed { get; set; }
 
-    public int GetInstanceID() => _id;
-
     public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null, default);
 
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null, default);

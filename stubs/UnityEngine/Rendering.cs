@@ -35,13 +35,6 @@ public class Material : Object
         this.shader = shader;
     }
 
-    public Material(Material source)
-    {
-        name = source.name;
-        shader = source.shader;
-        _properties = new Dictionary<int, object>(source._properties);
-    }
-
     public Shader shader { get; set; }
 
     public Texture mainTexture
@@ -54,10 +47,6 @@ public class Material : Object
 
     public void SetFloat(int nameID, float value) => _properties[nameID] = value;
 
-    public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
-    public float GetFloat(int nameID) => Get<float>(nameID);
-
     public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 
     public void SetTexture(int nameID, Texture value) => _properties[nameID] = value;
@@ -65,14 +54,6 @@ public class Material : Object
     public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
     public Texture GetTexture(int nameID) => Get<Texture>(nameID);
-
-    public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-
-    public void SetColor(int nameID, Color value) => _properties[nameID] = value;
-
-    public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-    public Color GetColor(int nameID) => Get<Color>(nameID);
 
     public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
@@ -83,13 +64,6 @@ public class Material : Object
 
 public class Texture : Object
 {
-}
-
-public class Texture2D : Texture
-{
-    public Texture2D(int width, int height)
-    {
-    }
 }
 
 public class MaterialPropertyBlock
@@ -149,8 +123,6 @@ public class Renderer : Component
         _blocks[materialIndex] = block;
     }
 
-    public bool HasPropertyBlock() => _blocks.Count > 0;
-
     internal override void CopyFrom(Component source, Dictionary<Object, Object> map)
     {
         var original = (Renderer)source;
@@ -159,17 +131,6 @@ public class Renderer : Component
         foreach (KeyValuePair<int, MaterialPropertyBlock> pair in original._blocks)
             SetPropertyBlock(pair.Value, pair.Key);
     }
-}
-
-public class MeshRenderer : Renderer
-{
-}
-
-public class MeshFilter : Component
-{
-    public Mesh sharedMesh { get; set; }
-
-    internal override void CopyFrom(Component source, Dictionary<Object, Object> map) => sharedMesh = ((MeshFilter)source).sharedMesh;
 }
 
 public class SkinnedMeshRenderer : Renderer
@@ -217,8 +178,6 @@ public class Mesh : Object
         get => (Vector3[])_vertices.Clone();
         set => _vertices = (Vector3[])value.Clone();
     }
-
-    public int vertexCount => _vertices.Length;
 
     public int subMeshCount
     {

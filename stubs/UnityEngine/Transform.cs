@@ -20,8 +20,6 @@ public class Transform : Component
 
     public int childCount => _children.Count;
 
-    public Transform root => _parent is null ? this : _parent.root;
-
     public Vector3 localPosition { get; set; }
 
     public Quaternion localRotation { get; set; } = Quaternion.identity;
@@ -43,10 +41,6 @@ public class Transform : Component
     public Vector3 lossyScale => _parent is null ? localScale : Scale(_parent.lossyScale, localScale);
 
     public Vector3 up => rotation * Vector3.up;
-
-    public Vector3 forward => rotation * Vector3.forward;
-
-    public Vector3 right => rotation * Vector3.right;
 
     public void SetParent(Transform parent, bool worldPositionStays = true)
     {
@@ -106,8 +100,6 @@ public class Transform : Component
         Vector3 result = _parent is null ? vector : _parent.InverseTransformVector(vector);
         return Unscale(Quaternion.Inverse(localRotation) * result);
     }
-
-    public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
     /// <summary>
     /// Moves this transform under parent keeping its local values, without Awake.

@@ -114,11 +114,6 @@ public class ZNet : MonoBehaviour
         return m_isServer;
     }
 
-    public bool IsDedicated()
-    {
-        return s_mode == "server";
-    }
-
     public long GetUID()
     {
         return m_uid;

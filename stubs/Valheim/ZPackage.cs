@@ -25,8 +25,6 @@ public class ZPackage
 
     public void Write(long data) => m_writer.Write(data);
 
-    public void Write(bool data) => m_writer.Write(data);
-
     public void Write(float data) => m_writer.Write(data);
 
     public void Write(string data) => m_writer.Write(data);
@@ -40,8 +38,6 @@ public class ZPackage
     public int ReadInt() => m_reader.ReadInt32();
 
     public long ReadLong() => m_reader.ReadInt64();
-
-    public bool ReadBool() => m_reader.ReadBoolean();
 
     public float ReadSingle() => m_reader.ReadSingle();
 

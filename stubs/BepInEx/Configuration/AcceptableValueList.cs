@@ -6,13 +6,6 @@ namespace BepInEx.Configuration;
 
 public abstract class AcceptableValueBase
 {
-    protected AcceptableValueBase(Type valueType)
-    {
-        ValueType = valueType;
-    }
-
-    public Type ValueType { get; }
-
     public abstract bool IsValid(object value);
 
     /// <summary>
@@ -23,7 +16,7 @@ public abstract class AcceptableValueBase
 
 public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
 {
-    public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
+    public AcceptableValueList(params T[] acceptableValues)
     {
         AcceptableValues = acceptableValues;
     }

@@ -68,8 +68,6 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         _value = defaultValue;
     }
 
-    public event EventHandler SettingChanged;
-
     /// <summary>
     /// A value that the acceptable values refuse leaves the old value in place.
     /// </summary>
@@ -78,14 +76,10 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
         get => _value;
         set
         {
-            if (EqualityComparer<T>.Default.Equals(_value, value)
-                || Description.AcceptableValues?.IsValid(value) == false)
+            if (Description.AcceptableValues?.IsValid(value) != false)
             {
-                return;
+                _value = value;
             }
-
-            _value = value;
-            SettingChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 

@@ -18,8 +18,6 @@ public class ManualLogSource
 
     public void LogError(object data) => Write("Error", data);
 
-    public void LogDebug(object data) => Write("Debug", data);
-
     /// <summary>
     /// Console.Out flushes each line, so a parent process reading the output sees it at once.
     /// </summary>
