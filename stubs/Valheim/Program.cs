@@ -78,14 +78,15 @@ internal static class Program
         {
             if (mode == "client")
             {
+                bool Joined() => ZNet.instance.GetPeers().Exists(peer => peer.m_ready);
                 Stopwatch joining = Stopwatch.StartNew();
-                while (ZNet.instance.GetPeers().Count > 0 && !ZNet.instance.GetPeers()[0].m_ready && joining.Elapsed.TotalSeconds < 10)
+                while (!Joined() && ZNet.instance.GetPeers().Count > 0 && joining.Elapsed.TotalSeconds < 10)
                 {
                     RunFrames(1);
                     Thread.Sleep(10);
                 }
 
-                if (ZNet.instance.GetPeers().Count == 0 || !ZNet.instance.GetPeers()[0].m_ready)
+                if (!Joined())
                 {
                     Console.WriteLine("[Game] Could not join the server");
                     return 1;
