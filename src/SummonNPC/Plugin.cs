@@ -55,6 +55,13 @@ internal static class RegisterSummonNpcPatch
         {
             SummonNpcPlugin.LogSource.LogInfo(
                 "SummonNPC is disabled by the server configuration; vanilla summon behavior is unchanged.");
+            // A staff that an earlier world's scene changed spawns the friendly skeleton again.
+            SpawnAbility changedSpawn = scene.GetPrefab(StaffPrefabName)?.GetComponent<ItemDrop>()?.m_itemData?.m_shared
+                ?.m_attack?.m_attackProjectile?.GetComponent<SpawnAbility>();
+            GameObject friendlySkeleton = scene.GetPrefab(SourceSummonPrefabName);
+            if (changedSpawn?.m_spawnPrefab != null && friendlySkeleton != null)
+                changedSpawn.m_spawnPrefab = changedSpawn.m_spawnPrefab.Select(prefab => prefab != null &&
+                    prefab.name == SummonNpcPlugin.SummonPrefabName ? friendlySkeleton : prefab).ToArray();
             // A disabled mod still counts as done, so the message is not logged again for this
             // scene.
             _registeredScene = scene;
@@ -112,9 +119,11 @@ internal static class RegisterSummonNpcPatch
         GameObject[] updatedSpawnPrefabs = (GameObject[])spawnAbility.m_spawnPrefab.Clone();
         for (int index = 0; index < updatedSpawnPrefabs.Length; index++)
         {
-            // Matched by prefab name, so every Skeleton_Friendly entry in the array is replaced.
+            // Matched by prefab name, so every Skeleton_Friendly entry in the array is replaced, and
+            // so is a clone that an earlier world's scene put there.
             if (updatedSpawnPrefabs[index] == null ||
-                updatedSpawnPrefabs[index].name != SourceSummonPrefabName)
+                (updatedSpawnPrefabs[index].name != SourceSummonPrefabName &&
+                 updatedSpawnPrefabs[index].name != SummonNpcPlugin.SummonPrefabName))
                 continue;
 
             updatedSpawnPrefabs[index] = summonPrefab;
@@ -127,6 +136,11 @@ internal static class RegisterSummonNpcPatch
                 "The Dead Raiser no longer references Skeleton_Friendly; leaving its spawn unchanged.");
             return;
         }
+
+        // An earlier world's clone is no longer spawned, so it does not linger under the container.
+        foreach (GameObject staleSummon in spawnAbility.m_spawnPrefab.Where(prefab =>
+                     prefab != null && prefab != summonPrefab && prefab.name == SummonNpcPlugin.SummonPrefabName))
+            UnityEngine.Object.Destroy(staleSummon);
 
         // This changes the shared projectile prefab, so every later cast spawns the custom summon.
         spawnAbility.m_spawnPrefab = updatedSpawnPrefabs;

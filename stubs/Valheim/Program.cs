@@ -1,4 +1,4 @@
-// Stand-in for the game: the start, which loads BepInEx, builds the world and plays a few frames.
+// Stand-in for the game: the start, which loads BepInEx, builds each world in turn and plays a few frames.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -9,7 +9,7 @@ using UnityEngine.Rendering;
 
 internal static class Program
 {
-    private const string Usage = "usage: Valheim [local|server|client] [--bepinex DIR] [--seed N] [--casts N] [--host HOST] [--port PORT]";
+    private const string Usage = "usage: Valheim [local|server|client] [--bepinex DIR] [--seed N] [--casts N] [--worlds N] [--host HOST] [--port PORT]";
 
     private static int Main(string[] args)
     {
@@ -17,6 +17,7 @@ internal static class Program
         string bepinex = "BepInEx";
         int seed = 1;
         int casts = 1;
+        int worlds = 1;
         string host = ZNet.s_host;
         int port = ZNet.s_port;
         for (int index = 0; index < args.Length; index++)
@@ -36,6 +37,9 @@ internal static class Program
                     break;
                 case "--casts" when index + 1 < args.Length:
                     casts = int.Parse(args[++index]);
+                    break;
+                case "--worlds" when index + 1 < args.Length:
+                    worlds = int.Parse(args[++index]);
                     break;
                 case "--host" when index + 1 < args.Length:
                     host = args[++index];
@@ -59,58 +63,67 @@ internal static class Program
         ZNet.s_mode = mode;
         ZNet.s_host = host;
         ZNet.s_port = port;
-        World.Create();
-        RunFrames(3);
-
-        if (mode == "server")
+        for (int world = 1; world <= worlds; world++)
         {
-            // Serves its clients until its standard input closes.
-            Task<string> input = Task.Run(Console.In.ReadToEnd);
-            while (!input.IsCompleted)
+            if (world > 1)
             {
-                RunFrames(1);
-                Thread.Sleep(10);
+                World.Leave();
+                Console.WriteLine($"[Game] Player joins world {world}/{worlds}");
             }
 
+            World.Create();
             RunFrames(3);
-        }
-        else
-        {
-            if (mode == "client")
+
+            if (mode == "server")
             {
-                bool Joined() => ZNet.instance.GetPeers().Exists(peer => peer.m_ready);
-                Stopwatch joining = Stopwatch.StartNew();
-                while (!Joined() && ZNet.instance.GetPeers().Count > 0 && joining.Elapsed.TotalSeconds < 10)
+                // Serves its clients until its standard input closes.
+                Task<string> input = Task.Run(Console.In.ReadToEnd);
+                while (!input.IsCompleted)
                 {
                     RunFrames(1);
                     Thread.Sleep(10);
                 }
 
-                if (!Joined())
+                RunFrames(3);
+            }
+            else
+            {
+                if (mode == "client")
                 {
-                    Console.WriteLine("[Game] Could not join the server");
-                    return 1;
+                    bool Joined() => ZNet.instance.GetPeers().Exists(peer => peer.m_ready);
+                    Stopwatch joining = Stopwatch.StartNew();
+                    while (!Joined() && ZNet.instance.GetPeers().Count > 0 && joining.Elapsed.TotalSeconds < 10)
+                    {
+                        RunFrames(1);
+                        Thread.Sleep(10);
+                    }
+
+                    if (!Joined())
+                    {
+                        Console.WriteLine("[Game] Could not join the server");
+                        return 1;
+                    }
                 }
+
+                Humanoid player = World.SpawnPlayer();
+                RunFrames(2);
+                for (int cast = 1; cast <= casts; cast++)
+                {
+                    Console.WriteLine($"[Game] Player casts the Dead Raiser ({cast}/{casts})");
+                    World.Cast(player);
+                    RunFrames(5);
+                }
+
+                RunFrames(3);
+                World.PrintLooks(player.gameObject);
             }
 
-            Humanoid player = World.SpawnPlayer();
-            RunFrames(2);
-            for (int cast = 1; cast <= casts; cast++)
+            foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
             {
-                Console.WriteLine($"[Game] Player casts the Dead Raiser ({cast}/{casts})");
-                World.Cast(player);
-                RunFrames(5);
-            }
-
-            RunFrames(3);
-            World.PrintLooks(player.gameObject);
-        }
-
-        foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
-        {
-            if (view != null && view.GetComponent<Tameable>() != null)
-            {
-                World.PrintLooks(view.gameObject);
+                if (view != null && view.GetComponent<Tameable>() != null)
+                {
+                    World.PrintLooks(view.gameObject);
+                }
             }
         }
 

@@ -32,7 +32,9 @@ public static class World
 
     private static readonly List<GameObject> s_items = new List<GameObject>();
     private static readonly List<Recipe> s_recipes = new List<Recipe>();
+    private static readonly List<GameObject> s_netPrefabs = new List<GameObject>();
     private static Transform s_prefabs;
+    private static GameObject s_player;
 
     /// <summary>
     /// ZNet, then ObjectDB with the items and recipes, then ZNetScene with every prefab. Prefabs
@@ -41,17 +43,23 @@ public static class World
     public static void Create()
     {
         new GameObject("_ZNet").AddComponent<ZNet>();
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        s_prefabs = prefabs.transform;
+        // Prefabs are made for the first world only and kept, like the game's assets.
+        if (s_prefabs == null)
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            s_prefabs = prefabs.transform;
 
-        CreateItems();
-        GameObject player = CreatePlayer();
-        GameObject skeleton = CreateSkeleton();
-        GameObject projectile = Prefab("staff_skeleton_projectile");
-        projectile.AddComponent<SpawnAbility>().m_spawnPrefab = new[] { skeleton };
-        Item("StaffSkeleton", ItemType.OneHandedWeapon, SkillType.BloodMagic, "staff_summon", true)
-            .GetComponent<ItemDrop>().m_itemData.m_shared.m_attack.m_attackProjectile = projectile;
+            CreateItems();
+            GameObject player = CreatePlayer();
+            GameObject skeleton = CreateSkeleton();
+            GameObject projectile = Prefab("staff_skeleton_projectile");
+            projectile.AddComponent<SpawnAbility>().m_spawnPrefab = new[] { skeleton };
+            Item("StaffSkeleton", ItemType.OneHandedWeapon, SkillType.BloodMagic, "staff_summon", true)
+                .GetComponent<ItemDrop>().m_itemData.m_shared.m_attack.m_attackProjectile = projectile;
+            s_netPrefabs.AddRange(s_items);
+            s_netPrefabs.AddRange(new[] { player, skeleton, projectile });
+        }
 
         GameObject database = new GameObject("_ObjectDB");
         database.SetActive(false);
@@ -63,10 +71,28 @@ public static class World
         GameObject scene = new GameObject("_NetScene");
         scene.SetActive(false);
         ZNetScene netScene = scene.AddComponent<ZNetScene>();
-        netScene.m_prefabs.AddRange(s_items);
-        netScene.m_prefabs.AddRange(new[] { player, skeleton, projectile });
+        netScene.m_prefabs.AddRange(s_netPrefabs);
         scene.SetActive(true);
         Console.WriteLine($"[Game] World ready: {s_items.Count} items, {s_recipes.Count} recipes, {netScene.m_prefabs.Count} prefabs");
+    }
+
+    /// <summary>
+    /// The player leaves the world: the session closes and the world's objects go; the prefabs
+    /// and what was kept across loads stay.
+    /// </summary>
+    public static void Leave()
+    {
+        ZNet.instance.Shutdown();
+        foreach (ZNetView view in ZNetScene.instance.m_instances.Values)
+        {
+            Object.Destroy(view.gameObject);
+        }
+
+        ZDOMan.instance.m_objects.Clear();
+        Object.Destroy(s_player);
+        Object.Destroy(ZNetScene.instance.gameObject);
+        Object.Destroy(ObjectDB.instance.gameObject);
+        Object.Destroy(ZNet.instance.gameObject);
     }
 
     private static void CreateItems()
@@ -282,7 +308,7 @@ public static class World
     /// </summary>
     public static Humanoid SpawnPlayer()
     {
-        GameObject player = Object.Instantiate(ZNetScene.instance.GetPrefab("Player"), Vector3.zero, Quaternion.identity);
+        GameObject player = s_player = Object.Instantiate(ZNetScene.instance.GetPrefab("Player"), Vector3.zero, Quaternion.identity);
         player.GetComponent<VisEquipment>().SetHairItem("Hair3");
         player.GetComponent<VisEquipment>().SetBeardItem("Beard2");
         return player.GetComponent<Humanoid>();

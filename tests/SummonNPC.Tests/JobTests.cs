@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SummonNPC.Tests;
@@ -58,6 +59,10 @@ public class JobTests
         GameRun disabled = new GameRun("[General]\nEnable Mod = false\n").Play("local --casts 1");
         Assert.Contains("SummonNPC is disabled by the server configuration", disabled.Output);
         Assert.Equal("Skeleton_Friendly", Assert.Single(disabled.Summons)["who"]);
+
+        GameRun nextWorld = new GameRun().Play("local --casts 1 --worlds 2");
+        Assert.DoesNotContain("no longer references Skeleton_Friendly", nextWorld.Output);
+        Assert.Equal(2, Regex.Matches(nextWorld.Output, "Dead Raiser now spawns").Count);
     }
 
     [Fact]
