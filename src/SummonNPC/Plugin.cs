@@ -126,6 +126,12 @@ internal static class RegisterSummonNpcPatch
                  updatedSpawnPrefabs[index].name != SummonNpcPlugin.SummonPrefabName))
                 continue;
 
+            // An earlier world's clone is no longer spawned, so it does not linger under the
+            // container.
+            if (updatedSpawnPrefabs[index] != summonPrefab &&
+                updatedSpawnPrefabs[index].name == SummonNpcPlugin.SummonPrefabName)
+                UnityEngine.Object.Destroy(updatedSpawnPrefabs[index]);
+
             updatedSpawnPrefabs[index] = summonPrefab;
             replacedSpawn = true;
         }
@@ -136,11 +142,6 @@ internal static class RegisterSummonNpcPatch
                 "The Dead Raiser no longer references Skeleton_Friendly; leaving its spawn unchanged.");
             return;
         }
-
-        // An earlier world's clone is no longer spawned, so it does not linger under the container.
-        foreach (GameObject staleSummon in spawnAbility.m_spawnPrefab.Where(prefab =>
-                     prefab != null && prefab != summonPrefab && prefab.name == SummonNpcPlugin.SummonPrefabName))
-            UnityEngine.Object.Destroy(staleSummon);
 
         // This changes the shared projectile prefab, so every later cast spawns the custom summon.
         spawnAbility.m_spawnPrefab = updatedSpawnPrefabs;
