@@ -316,10 +316,10 @@ internal static class RegisterSummonNpcPatch
         Transform sourceMount = playerVisuals?.m_helmet;
         Transform sourcePlayerRoot = playerVisuals?.m_bodyModel?.rootBone;
         Transform clonePlayerRoot = cloneVisuals.m_bodyModel?.rootBone;
-        Transform sourceParent = sourceMount != null
+        Transform cloneParent = sourceMount != null
             ? FindMatchingBone(sourcePlayerRoot, clonePlayerRoot, sourceMount.parent)
             : null;
-        if (sourceParent == null || sourceMount == null)
+        if (cloneParent == null || sourceMount == null)
         {
             SummonNpcPlugin.LogSource.LogWarning(
                 "Could not map the player's helmet mount to the cloned skeleton rig; " +
@@ -329,14 +329,14 @@ internal static class RegisterSummonNpcPatch
 
         GameObject mount = new GameObject("SummonNPC_SummonHelmetMount");
         Transform mountTransform = mount.transform;
-        mountTransform.SetParent(sourceParent, false);
+        mountTransform.SetParent(cloneParent, false);
         mountTransform.localPosition = sourceMount.localPosition;
         mountTransform.localRotation = sourceMount.localRotation;
         mountTransform.localScale = sourceMount.localScale;
 
         if (SummonNpcPlugin.DebugLogging.Value)
             SummonNpcPlugin.LogSource.LogInfo(
-                $"Created the summon helmet attachment from the player mount offset at '{sourceParent.name}'.");
+                $"Created the summon helmet attachment from the player mount offset at '{cloneParent.name}'.");
 
         return mountTransform;
     }
