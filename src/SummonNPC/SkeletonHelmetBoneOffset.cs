@@ -65,11 +65,11 @@ internal sealed class SkeletonHelmetBoneOffset : MonoBehaviour
     private void LateUpdate()
     {
         Vector3 worldOffset = _reference.TransformVector(_localOffset);
-        foreach (KeyValuePair<Transform, Transform> offset in _boneProxies)
+        foreach (KeyValuePair<Transform, Transform> boneProxy in _boneProxies)
         {
-            if (offset.Key != null && offset.Value != null)
+            if (boneProxy.Key != null && boneProxy.Value != null)
             {
-                offset.Value.position = offset.Key.position + worldOffset;
+                boneProxy.Value.position = boneProxy.Key.position + worldOffset;
             }
         }
     }
@@ -80,11 +80,11 @@ internal sealed class SkeletonHelmetBoneOffset : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        foreach (Transform bone in _boneProxies.Values)
+        foreach (Transform proxy in _boneProxies.Values)
         {
-            if (bone != null)
+            if (proxy != null)
             {
-                Destroy(bone.gameObject);
+                Destroy(proxy.gameObject);
             }
         }
     }
