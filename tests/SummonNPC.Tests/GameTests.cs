@@ -5,12 +5,12 @@ using Xunit;
 namespace SummonNPC.Tests;
 
 /// <summary>
-/// One test for each job in JOBS.md, read from what the stand-in game prints.
+/// One test for each thing the plug-in does in the game, read from what the stand-in game prints.
 /// </summary>
-public class JobTests
+public class GameTests
 {
     [Fact]
-    public void Job1_LoadsBindsItsSettingsAndPatches()
+    public void LoadsBindsItsSettingsAndPatches()
     {
         GameRun run = Runs.FirstStart.Value;
 
@@ -24,7 +24,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job2_BindsAppearanceChoicesFromTheItemDatabase()
+    public void BindsAppearanceChoicesFromTheItemDatabase()
     {
         GameRun run = Runs.FirstStart.Value;
 
@@ -39,7 +39,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_MovesOldShieldSettings()
+    public void MovesOldShieldSettings()
     {
         GameRun run = Runs.Skeleton.Value;
 
@@ -50,7 +50,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_DeadRaiserSpawnsTheNpc()
+    public void DeadRaiserSpawnsTheNpc()
     {
         Assert.All(Runs.FirstStart.Value.Summons, summon => Assert.Equal(("SummonNPC_Summon", "MaleBody"), (summon["who"], summon["body"])));
         Assert.All(Runs.Dressed.Value.Summons, summon => Assert.Equal("FemaleBody", summon["body"]));
@@ -66,7 +66,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_EachSummonGetsAName()
+    public void EachSummonGetsAName()
     {
         GameRun run = Runs.Dressed.Value;
 
@@ -74,7 +74,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_ArmourLooksReplaceTheSummonsGearOnly()
+    public void ArmourLooksReplaceTheSummonsGearOnly()
     {
         GameRun run = Runs.Dressed.Value;
 
@@ -88,7 +88,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_HairBeardAndColours()
+    public void HairBeardAndColours()
     {
         GameRun run = Runs.Dressed.Value;
 
@@ -99,7 +99,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_WeaponLooks()
+    public void WeaponLooks()
     {
         GameRun run = Runs.Dressed.Value;
         var hands = run.Summons.Select(summon => (summon["right"], summon["left"], summon["leftVariant"])).ToList();
@@ -111,7 +111,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job9_SkeletonBodyFit()
+    public void SkeletonBodyFit()
     {
         Assert.All(Runs.Skeleton.Value.Summons, summon => Assert.Equal(
             ("HelmetPadded", "rigid", "(0.00, 0.16, -0.06)", "shown:ArmorBronzeChest_chest_d"),
@@ -124,7 +124,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_ClientsTakeTheServersSettings()
+    public void ClientsTakeTheServersSettings()
     {
         GameRun client = new GameRun("[Summon]\nNPC Names = Local\n[Equipment]\nHelmet Prefab = None\n");
         GameRun unmodded = new GameRun(withPlugin: false);
